@@ -1,0 +1,4 @@
+namespace PELDEBEX.Deploy.ClientDownload
+{
+    public delegate void MessageReceivedDelegate(string msg);
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace PELDEBEX.Deploy.ClientDownload
+{
+    public class DownloadProgressEventArgs : EventArgs
+    {
+        public DownloadProgressEventArgs(string message, long bytesReceived, long totalBytesToReceive)
+        {
+            Message = message;
+            BytesReceived = bytesReceived;
+            TotalBytesToReceive = totalBytesToReceive;
+        }
+        public string Message { get; set; }
+        public long BytesReceived { get; set; }
+        public long TotalBytesToReceive { get; set; }
+    }
+}
