@@ -9,8 +9,6 @@ using PELDEBEX.Library.Registry;
 
 namespace PELDEBEX.Deploy.ClientDownload
 {
-    public delegate void MessageReceivedDelegate(string message);
-
     public class BroadcastReceive
     {
         private bool m_ifStop;

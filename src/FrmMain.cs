@@ -21,6 +21,7 @@ using PELDEBEX.Library.Registry;
 using PELDEBEX.Library.Version;
 using PELDEBEX.Library.XML;
 using PELDEBEX.ServerCluster.BinaryFile.Delegate;
+using PELDEBEX.ServerCluster.Common;
 using Microsoft.Win32;
 
 namespace PELDEBEX.Deploy.ClientDownload
