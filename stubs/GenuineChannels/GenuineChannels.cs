@@ -5,14 +5,19 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Runtime.ExceptionServices;
+using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Http;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.Runtime.Remoting.Messaging;
+using System.Threading;
+using System.Threading.Tasks;
+using Belikov.GenuineChannels.Parameters;
 
 namespace Belikov.GenuineChannels.Parameters
 {
-    /// <summary>Names of channel properties (the stand-in accepts them and leaves the inner channel's defaults).</summary>
+    /// <summary>Names of channel properties (of these the stand-in keeps DefaultCallTimeout, in milliseconds).</summary>
     public enum GenuineParameter
     {
         SocketConnectionAttemptTimeout,
@@ -38,7 +43,9 @@ namespace Belikov.GenuineChannels
             ChannelName = (string)properties[ "name" ] ?? scheme;
             m_scheme = scheme + "://";
 
-            InnerTransportProvider transport = new InnerTransportProvider( m_scheme, innerScheme + "://", createInnerChannel );
+            object callTimeout = properties[ GenuineParameter.DefaultCallTimeout.ToString() ];
+            InnerTransportProvider transport = new InnerTransportProvider( m_scheme, innerScheme + "://", createInnerChannel,
+                callTimeout == null ? Timeout.Infinite : Convert.ToInt32( callTimeout ) );
             if( clientProvider == null )
                 m_clientProvider = transport;
             else
@@ -84,14 +91,17 @@ namespace Belikov.GenuineChannels
             private readonly string m_innerScheme;
             private readonly IChannelSender m_innerChannel;
 
-            public InnerTransportProvider( string scheme, string innerScheme, Func< IClientChannelSinkProvider, IChannelSender > createInnerChannel )
+            public InnerTransportProvider( string scheme, string innerScheme, Func< IClientChannelSinkProvider, IChannelSender > createInnerChannel, int callTimeout )
             {
+                CallTimeout = callTimeout;
                 m_scheme = scheme;
                 m_innerScheme = innerScheme;
                 m_innerChannel = createInnerChannel( new TransportCaptureProvider( this ) );
             }
 
             public IClientChannelSinkProvider Next { get; set; }
+
+            public int CallTimeout { get; private set; }
 
             public IClientChannelSink CreateSink( IChannelSender channel, string url, object remoteChannelData )
             {
@@ -147,8 +157,19 @@ namespace Belikov.GenuineChannels
             public void ProcessMessage( IMessage msg, ITransportHeaders requestHeaders, Stream requestStream, out ITransportHeaders responseHeaders, out Stream responseStream )
             {
                 ToInner( msg, requestHeaders );
-                Stream transportResponse;
-                m_transport.ProcessMessage( msg, requestHeaders, requestStream, out responseHeaders, out transportResponse );
+                ITransportHeaders transportHeaders = null;
+                Stream transportResponse = null;
+                Task call = Task.Run( () => m_transport.ProcessMessage( msg, requestHeaders, requestStream, out transportHeaders, out transportResponse ) );
+                try
+                {
+                    if( !call.Wait( m_owner.CallTimeout ) )
+                        throw new RemotingTimeoutException( "The server did not answer in time." );
+                }
+                catch( AggregateException ex )
+                {
+                    ExceptionDispatchInfo.Capture( ex.InnerException ).Throw();
+                }
+                responseHeaders = transportHeaders;
 
                 // Read to the end and closed, the response gives its connection back: Mono's HTTP transport
                 // leaves that to the caller, and the third call to a server would wait for a free connection.
