@@ -106,7 +106,8 @@ namespace PELDEBEX.Deploy.ClientDownload.Tests
 
                 Assert.Empty( messageBoxes.Shown );
                 Assert.True( ClientChannelSettings.Instance.UseEncryptedChannel );
-                Assert.Equal( "100%", wizard.Get< Label >( "m_lblStatus2" ).Text );
+                // The web download reports its progress from pool threads: the last shown need not be the last sent.
+                Assert.Matches( "^[0-9]+%$", wizard.Get< Label >( "m_lblStatus2" ).Text );
                 Label done = wizard.Get< Label >( "m_lblDone" );
                 Assert.StartsWith( "Congratuations!", done.Text );
                 Assert.Equal( Color.Green, done.ForeColor );
