@@ -55,15 +55,16 @@ namespace InfoFlo.Stubs.Server
         public string Handshake( string publicKey, out string serverPassword, out bool useEncryptedChannel )
         {
             Guid sessionId = Guid.NewGuid();
-            byte[] password = new byte[ 24 ];
+            byte[] passwordBytes = new byte[ 24 ];
             using( RandomNumberGenerator random = RandomNumberGenerator.Create() )
-                random.GetBytes( password );
-            RemotingHost.Sessions[ sessionId ] = Convert.ToBase64String( password );
+                random.GetBytes( passwordBytes );
+            string password = Convert.ToBase64String( passwordBytes );
+            RemotingHost.Sessions[ sessionId ] = password;
 
             using( RSACryptoServiceProvider rsa = new RSACryptoServiceProvider() )
             {
                 rsa.FromXmlString( publicKey );
-                serverPassword = Convert.ToBase64String( rsa.Encrypt( Encoding.UTF8.GetBytes( RemotingHost.Sessions[ sessionId ] ), false ) );
+                serverPassword = Convert.ToBase64String( rsa.Encrypt( Encoding.UTF8.GetBytes( password ), false ) );
                 useEncryptedChannel = Boolean.Parse( Program.Setting( "UseEncryptedChannel" ) );
                 Console.WriteLine( "Handshake: session {0}, encrypted channel: {1}", sessionId, useEncryptedChannel );
                 return Convert.ToBase64String( rsa.Encrypt( Encoding.UTF8.GetBytes( sessionId.ToString() ), false ) );
