@@ -16,6 +16,7 @@ namespace PELDEBEX.Deploy.ClientDownload
         private const string TestUrl = "Sample.exe";
         private readonly string m_baseUrl;
         private bool m_downloaded;
+        private Exception m_downloadError;
 
         public WebDownloader()
         {
@@ -36,6 +37,13 @@ namespace PELDEBEX.Deploy.ClientDownload
                 System.Threading.Thread.Sleep(TimeSpan.FromSeconds(1));
             }
 
+            webClient.Dispose();
+            if (m_downloadError != null)
+            {
+                Disk.SafeDelete(downloadLocalFile);
+                throw m_downloadError;
+            }
+
             return downloadLocalFile;
         }
 
@@ -48,19 +56,23 @@ namespace PELDEBEX.Deploy.ClientDownload
             if (!urlIsValid)
                 return 0;
 
+            string downloadLocalFile = null;
             try
             {
-                WebClient webClient = new WebClient();
-                string downloadLocalFile = Path.GetTempFileName();
-                Stopwatch stopwatch = Stopwatch.StartNew();
-                webClient.DownloadFile(string.Format("{0}/{1}", m_baseUrl, TestUrl), downloadLocalFile);
-                int speed = (int) (new FileInfo(downloadLocalFile).Length / stopwatch.Elapsed.TotalSeconds);
-                Disk.SafeDelete(downloadLocalFile);
-                return speed;
+                using (WebClient webClient = new WebClient())
+                {
+                    downloadLocalFile = Path.GetTempFileName();
+                    Stopwatch stopwatch = Stopwatch.StartNew();
+                    webClient.DownloadFile(string.Format("{0}/{1}", m_baseUrl, TestUrl), downloadLocalFile);
+                    int speed = (int) (new FileInfo(downloadLocalFile).Length / stopwatch.Elapsed.TotalSeconds);
+                    Disk.SafeDelete(downloadLocalFile);
+                    return speed;
+                }
             }
             catch (Exception exception)
             {
                 m_logger.Error("Error on test web speed.", exception);
+                Disk.SafeDelete(downloadLocalFile);
                 return 0;
             }
         }
@@ -74,6 +86,7 @@ namespace PELDEBEX.Deploy.ClientDownload
                 request.Method = "HEAD";
                 var response = (HttpWebResponse) request.GetResponse();
                 var statusCode = (int) response.StatusCode;
+                response.Close();
                 if (statusCode >= 100 && statusCode < 400) //Good requests
                 {
                     return true;
@@ -90,6 +103,7 @@ namespace PELDEBEX.Deploy.ClientDownload
                 if (we.Status == WebExceptionStatus.ProtocolError)
                 {
                     //Got Http Exception, incorrect url
+                    we.Response.Close();
                     return false;
                 }
 
@@ -106,6 +120,7 @@ namespace PELDEBEX.Deploy.ClientDownload
 
         private void webClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            m_downloadError = e.Error;
             m_downloaded = true;
         }
 

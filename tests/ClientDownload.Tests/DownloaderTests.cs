@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using PELDEBEX.Library.Version;
 using PELDEBEX.ServerCluster.BinaryFile.Delegate;
 using PELDEBEX.ServerCluster.Common;
@@ -34,12 +35,14 @@ namespace PELDEBEX.Deploy.ClientDownload.Tests
         }
 
         [Fact]
-        public void WebDownloader_DownloadsThePackageWithProgressAndTestsOnlyAPackageTheWebHas()
+        public void WebDownloader_DownloadsThePackageWithProgressAndRejectsAPackageTheWebLacks()
         {
             IDownloader downloader = new WebDownloader();
 
             Assert.True( downloader.TestSpeed( m_version ) > 0 );
-            Assert.Equal( 0, downloader.TestSpeed( new VersionInfo { Product = "InfoFlo", Major = 1, ClientPackage = "Missing.zip" } ) );
+            VersionInfo missing = new VersionInfo { Product = "InfoFlo", Major = 1, ClientPackage = "Missing.zip" };
+            Assert.Equal( 0, downloader.TestSpeed( missing ) );
+            Assert.Throws< WebException >( () => downloader.Download( missing ) );
             AssertDownloadsPackage( downloader );
         }
 
