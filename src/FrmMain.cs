@@ -615,20 +615,21 @@ namespace PELDEBEX.Deploy.ClientDownload
         private bool DownloadClient()
         {
             VersionInfo verInfo = new VersionInfo() { Product = ProductBasename, Major = 0, Minor = 0, Build = 0 };
-            VersionInfo clientVerInfo = m_autoUpdateDB.CheckVersionInfo( verInfo );
-            if( clientVerInfo == null )
-                return false;
-
-            IDownloader serverDownloader = new ServerDownloader( m_autoUpdateDB, m_fileServerDelegate );
-            int serverDownloaderSpeed = serverDownloader.TestSpeed( clientVerInfo );
-
-            IDownloader webDownloader = new WebDownloader();
-            int webDownloaderSpeed = webDownloader.TestSpeed( clientVerInfo );
-
-            IDownloader actualDownloader = serverDownloaderSpeed > webDownloaderSpeed ? serverDownloader : webDownloader;
 
             try
             {
+                VersionInfo clientVerInfo = m_autoUpdateDB.CheckVersionInfo( verInfo );
+                if( clientVerInfo == null )
+                    return false;
+
+                IDownloader serverDownloader = new ServerDownloader( m_autoUpdateDB, m_fileServerDelegate );
+                int serverDownloaderSpeed = serverDownloader.TestSpeed( clientVerInfo );
+
+                IDownloader webDownloader = new WebDownloader();
+                int webDownloaderSpeed = webDownloader.TestSpeed( clientVerInfo );
+
+                IDownloader actualDownloader = serverDownloaderSpeed > webDownloaderSpeed ? serverDownloader : webDownloader;
+
                 actualDownloader.DownloadProgressChanged += downloader_DownloadProgressChanged;
 
                 m_clientInstallerPath = actualDownloader.Download( clientVerInfo );

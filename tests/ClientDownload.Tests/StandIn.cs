@@ -49,7 +49,7 @@ namespace PELDEBEX.Deploy.ClientDownload.Tests
         }
 
         /// <summary>Starts a server with these settings (Name=Value) and waits until it broadcasts.</summary>
-        public void Start( params string[] settings )
+        public Process Start( params string[] settings )
         {
             ProcessStartInfo startInfo = new ProcessStartInfo( Path.Combine( AppDomain.CurrentDomain.BaseDirectory, "InfoFloServer.exe" ), String.Join( " ", settings ) )
             {
@@ -66,11 +66,12 @@ namespace PELDEBEX.Deploy.ClientDownload.Tests
 
             Assert.NotNull( line );
             new Thread( () => server.StandardOutput.ReadToEnd() ) { IsBackground = true }.Start();
+            return server;
         }
 
         public void Dispose()
         {
-            foreach( Process server in m_servers )
+            foreach( Process server in m_servers.Where( s => !s.HasExited ) )
             {
                 server.Kill();
                 server.WaitForExit();

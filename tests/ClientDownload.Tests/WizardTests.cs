@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -140,7 +141,7 @@ namespace PELDEBEX.Deploy.ClientDownload.Tests
         public void Connection_WithoutEncryption_DownloadsFromTheServersFileServer()
         {
             // No web server of its own, and a version that the other server's web server lacks.
-            m_server.Start( "Hostname=infoflo-plain", "TcpPort=9082", "HttpPort=9443", "WebPort=0", "Version=2.0.0", "UseEncryptedChannel=false", "BroadcastTarget=127.0.0.1:9083" );
+            Process plainServer = m_server.Start( "Hostname=infoflo-plain", "TcpPort=9082", "HttpPort=9443", "WebPort=0", "Version=2.0.0", "UseEncryptedChannel=false", "BroadcastTarget=127.0.0.1:9083" );
 
             using( MessageBoxes messageBoxes = new MessageBoxes() )
             using( Wizard wizard = new Wizard() )
@@ -152,6 +153,12 @@ namespace PELDEBEX.Deploy.ClientDownload.Tests
                 Assert.False( ClientChannelSettings.Instance.UseEncryptedChannel );
                 Assert.Equal( "100%", wizard.Get< Label >( "m_lblStatus2" ).Text );
                 Assert.Equal( Color.Green, wizard.Get< Label >( "m_lblDone" ).ForeColor );
+
+                // A server that goes away before the download fails the step, not the program.
+                plainServer.Kill();
+                plainServer.WaitForExit();
+                Assert.False( (bool)typeof( FrmMain ).GetMethod( "DownloadClient", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( wizard.Form, null ) );
+                Assert.Equal( "Download Failed: Failed to download InfoFlo Client package from your server!  Please check your server installation and try again!", messageBoxes.Shown.Single() );
             }
         }
 
