@@ -749,7 +749,7 @@ namespace PELDEBEX.Deploy.ClientDownload
                         registry.StoreKey( connectionKey, "ProxyServerPort", null );
                         registry.DeleteKey( String.Format( @"{0}\List", @"Software\Welvifen Vision\InfoFlo\Connection" ) );
 
-                        string newsConnectionListString = string.Format( "{0};{1}", connectionListString, connectionName );
+                        string newsConnectionListString = String.IsNullOrEmpty( connectionListString ) ? connectionName : string.Format( "{0};{1}", connectionListString, connectionName );
                         registry.StoreKey( @"Software\Welvifen Vision\InfoFlo\Connection", "List", newsConnectionListString );
                     }
 
