@@ -81,7 +81,7 @@ namespace PELDEBEX.Deploy.ClientDownload
 
         private void FrmMain_FormClosing(object sender, FormClosingEventArgs e)
         {
-            if( !m_cmdCancel.Enabled && m_cmdNext.Text != "&Finish" )
+            if( !m_cmdCancel.Enabled && m_cmdCancel.Text != "&Finish" )
             {
                 MessageBox.Show( "Please wait until it finishes!", "Please Wait", MessageBoxButtons.OK, MessageBoxIcon.Warning );
                 e.Cancel = true;
@@ -319,6 +319,7 @@ namespace PELDEBEX.Deploy.ClientDownload
 
             if( m_lvwSelectServer.Items.Count != 0 )
             {
+                m_rbnSelectAuto.Enabled = true;
                 m_rbnSelectAuto.Checked = true;
                 m_lvwSelectServer.Items[ 0 ].Selected = true;
             }
@@ -326,6 +327,7 @@ namespace PELDEBEX.Deploy.ClientDownload
             {
                 m_rbnSelectManual.Checked = true;
                 m_rbnSelectAuto.Enabled = false;
+                m_txtServerManual_TextChanged( null, null );
             }
         }
 
@@ -497,6 +499,7 @@ namespace PELDEBEX.Deploy.ClientDownload
         {
             m_cmdBack.Enabled = false;
             m_cmdNext.Enabled = false;
+            m_cmdCancel.Enabled = false;
 
             foreach( StepControl stepControl in m_stepControls.Values )
                 stepControl.Hide();
