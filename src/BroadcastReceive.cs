@@ -2,8 +2,10 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using log4net;
 using PELDEBEX.Library.CommonLibrary;
 using PELDEBEX.Library.Registry;
 
@@ -11,6 +13,7 @@ namespace PELDEBEX.Deploy.ClientDownload
 {
     public class BroadcastReceive
     {
+        private static readonly ILog m_logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private bool m_ifStop;
 
         private bool IfStop
@@ -56,9 +59,9 @@ namespace PELDEBEX.Deploy.ClientDownload
                 m_udpResponse = new UdpClient(8083);
                 m_udpResponse.BeginReceive(new AsyncCallback(ReceiveCallback), null);
             }
-            catch
+            catch (Exception ex)
             {
-
+                m_logger.Error("Error on start receiving server broadcasts.", ex);
             }
         }
 
@@ -80,8 +83,9 @@ namespace PELDEBEX.Deploy.ClientDownload
                 if (!IfStop)
                     m_udpResponse.BeginReceive(new AsyncCallback(ReceiveCallback), null);
             }
-            catch
+            catch (Exception ex)
             {
+                m_logger.Error("Error on receive server broadcast.", ex);
             }
         }
 

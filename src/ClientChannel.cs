@@ -59,14 +59,14 @@ namespace PELDEBEX.Deploy.ClientDownload
                     try
                     {
                         proxyServerPort = int.Parse(ConfigurationManager.AppSettings["ProxyServerPort"]);
+
+                        WebProxy proxyObject = new WebProxy(proxyServerIP, proxyServerPort);
+                        WebRequest.DefaultWebProxy = proxyObject;
                     }
                     catch (Exception ex)
                     {
                         m_logger.Error("Error on parse proxy server port.", ex);
                     }
-
-                    WebProxy proxyObject = new WebProxy(proxyServerIP, proxyServerPort);
-                    WebRequest.DefaultWebProxy = proxyObject;
                 }
                 
 

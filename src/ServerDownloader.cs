@@ -25,6 +25,7 @@ namespace PELDEBEX.Deploy.ClientDownload
         {
             string basePath = m_autoUpdateDB.GetPackagePath(versionInfo.ClientPackage);
 
+            this.m_fileServerDelegate.FileTransferProgress -= new ProgressEventDlg(fileServerDelegate_FileTransferProgress);
             this.m_fileServerDelegate.FileTransferProgress += new ProgressEventDlg(fileServerDelegate_FileTransferProgress);
             return this.m_fileServerDelegate.Download(basePath);
         }
