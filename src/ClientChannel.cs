@@ -32,9 +32,9 @@ namespace PELDEBEX.Deploy.ClientDownload
                 tcpProps[GenuineParameter.DefaultCallTimeout.ToString()] = "60000";
                 tcpProps[GenuineParameter.RequestAckTimeout.ToString()] = "180000";
 
-                IClientSessionManager callContext = SessionManager.Instance;
+                IClientSessionManager sessionManager = SessionManager.Instance;
                 IEncryptionProviderFactory encryptionProviderFactory = new EncryptionProviderFactory(ClientChannelSettings.Instance);
-                SecureClientChannelSinkProvider secureClientChannelProvider = new SecureClientChannelSinkProvider(encryptionProviderFactory, callContext);
+                SecureClientChannelSinkProvider secureClientChannelProvider = new SecureClientChannelSinkProvider(encryptionProviderFactory, sessionManager);
 
                 BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
                 serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
@@ -42,8 +42,8 @@ namespace PELDEBEX.Deploy.ClientDownload
                 BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
                 clientProvider.Next = secureClientChannelProvider;
 
-                GenuineTcpChannel c4 = new GenuineTcpChannel(tcpProps, clientProvider, serverProvider);
-                ChannelServices.RegisterChannel(c4, false);
+                GenuineTcpChannel tcpChannel = new GenuineTcpChannel(tcpProps, clientProvider, serverProvider);
+                ChannelServices.RegisterChannel(tcpChannel, false);
             }
 
             // Register HTTP channel
@@ -55,10 +55,9 @@ namespace PELDEBEX.Deploy.ClientDownload
                 {
                     string proxyServerIP = ConfigurationManager.AppSettings["ProxyServerIP"];
 
-                    int proxyServerPort = int.MinValue;
                     try
                     {
-                        proxyServerPort = int.Parse(ConfigurationManager.AppSettings["ProxyServerPort"]);
+                        int proxyServerPort = int.Parse(ConfigurationManager.AppSettings["ProxyServerPort"]);
 
                         WebProxy proxyObject = new WebProxy(proxyServerIP, proxyServerPort);
                         WebRequest.DefaultWebProxy = proxyObject;
@@ -79,9 +78,9 @@ namespace PELDEBEX.Deploy.ClientDownload
                 if (useProxy)
                     httpProps["HttpUseGlobalProxy"] = "true";
 
-                IClientSessionManager callContext = SessionManager.Instance;
+                IClientSessionManager sessionManager = SessionManager.Instance;
                 IEncryptionProviderFactory encryptionProviderFactory = new EncryptionProviderFactory(ClientChannelSettings.Instance);
-                SecureClientChannelSinkProvider secureClientChannelProvider = new SecureClientChannelSinkProvider(encryptionProviderFactory, callContext);
+                SecureClientChannelSinkProvider secureClientChannelProvider = new SecureClientChannelSinkProvider(encryptionProviderFactory, sessionManager);
 
                 BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
                 serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
@@ -89,8 +88,8 @@ namespace PELDEBEX.Deploy.ClientDownload
                 BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
                 clientProvider.Next = secureClientChannelProvider;
 
-                GenuineHttpClientChannel c4 = new GenuineHttpClientChannel(httpProps, clientProvider, serverProvider);
-                ChannelServices.RegisterChannel(c4, false);
+                GenuineHttpClientChannel httpChannel = new GenuineHttpClientChannel(httpProps, clientProvider, serverProvider);
+                ChannelServices.RegisterChannel(httpChannel, false);
             }
         }
     }
