@@ -181,19 +181,19 @@ namespace PELDEBEX.Deploy.ClientDownload
 
             try
             {
-                ServerAvailable xml = XmlDataClass.FromXml< ServerAvailable >( msg );
+                ServerAvailable server = XmlDataClass.FromXml< ServerAvailable >( msg );
 
-                if( xml.IPAddresses.Count == 0 )
+                if( server.IPAddresses.Count == 0 )
                     return;
 
                 foreach( ServerAvailable existing in m_detectedServers )
-                    if( existing.Hostname == xml.Hostname )
+                    if( existing.Hostname == server.Hostname )
                         return;
 
-                m_detectedServers.Add( xml );
+                m_detectedServers.Add( server );
 
-                foreach( string ipAddress in xml.IPAddresses )
-                    AppendLine( String.Format( "Found {0} server on {1}, {2}, {3}, {4}...", ProductBasename, xml.Hostname, ipAddress, xml.TcpPort, xml.HttpPort ) );
+                foreach( string ipAddress in server.IPAddresses )
+                    AppendLine( String.Format( "Found {0} server on {1}, {2}, {3}, {4}...", ProductBasename, server.Hostname, ipAddress, server.TcpPort, server.HttpPort ) );
             }
             catch
             { }
@@ -752,8 +752,8 @@ namespace PELDEBEX.Deploy.ClientDownload
                         registry.StoreKey( connectionKey, "ProxyServerPort", null );
                         registry.DeleteKey( String.Format( @"{0}\List", @"Software\Welvifen Vision\InfoFlo\Connection" ) );
 
-                        string newsConnectionListString = String.IsNullOrEmpty( connectionListString ) ? connectionName : string.Format( "{0};{1}", connectionListString, connectionName );
-                        registry.StoreKey( @"Software\Welvifen Vision\InfoFlo\Connection", "List", newsConnectionListString );
+                        string newConnectionListString = String.IsNullOrEmpty( connectionListString ) ? connectionName : string.Format( "{0};{1}", connectionListString, connectionName );
+                        registry.StoreKey( @"Software\Welvifen Vision\InfoFlo\Connection", "List", newConnectionListString );
                     }
 
                     return true;
