@@ -42,8 +42,7 @@ namespace PELDEBEX.Deploy.ClientDownload
                     m_autoUpdateDB.DownloadTest(65536);
                 }
 
-                int speed = (int)(4 * 65536 / stopwatch.Elapsed.TotalSeconds);
-                return speed;
+                return (int)(4 * 65536 / stopwatch.Elapsed.TotalSeconds);
             }
             catch (Exception exception)
             {

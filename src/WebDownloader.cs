@@ -52,8 +52,7 @@ namespace PELDEBEX.Deploy.ClientDownload
         public int TestSpeed(VersionInfo versionInfo)
         {
             string testUrl = string.Format("{0}/{1}/{2}", m_baseUrl, versionInfo, versionInfo.ClientPackage);
-            bool urlIsValid = IsValidUrl(testUrl);
-            if (!urlIsValid)
+            if (!IsValidUrl(testUrl))
                 return 0;
 
             string downloadLocalFile = null;
